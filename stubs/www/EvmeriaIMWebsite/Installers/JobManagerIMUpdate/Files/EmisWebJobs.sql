@@ -1,0 +1,2 @@
+-- jobs for EMIS Web practices
+SELECT 2;

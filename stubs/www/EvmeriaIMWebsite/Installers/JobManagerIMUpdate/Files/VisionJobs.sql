@@ -1,0 +1,2 @@
+-- jobs for INPS Vision practices
+SELECT 1;
