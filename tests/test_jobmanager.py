@@ -64,6 +64,7 @@ class Run(unittest.TestCase):
     args = ["/retries=0"]
     files = {}          # run-folder names: their text, or None for a folder
     versions = None     # the website's version list, where not the stand-in's own
+    listed = ""         # more <file> entries for the website's JobManagerConfig.xml
     processes = ()      # names of stand-in processes (copies of /bin/sleep)
     lmi = {}            # LogMeIn Rescue session folders: number: session.log text for a locked one, None for another
 
@@ -78,6 +79,11 @@ class Run(unittest.TestCase):
         if cls.versions is not None:
             with open(os.path.join(cls.www, "EvmeriaIMWebsite", "Installers", "EvmeriaIMUpdateVersions.txt"), "w") as f:
                 f.write(cls.versions)
+        config = os.path.join(cls.www, "EvmeriaIMWebsite", "Installers", "JobManagerIMUpdate", "JobManagerConfig.xml")
+        with open(config) as f:
+            xml = f.read()
+        with open(config, "w") as f:
+            f.write(xml.replace("</downloadFiles>", cls.listed + "</downloadFiles>"))
         for name, text in dict({EDT: None}, **cls.files).items():
             if text is None:
                 os.mkdir(os.path.join(cls.run_dir, name))
@@ -208,7 +214,10 @@ class SilentRunTest(Run):
 
 class FallbackRunTest(Run):
     """Evmeria.ini without the practice code, no APSClient.ini or ApUtilityConfig.ini: SQSHosts.ini holds both."""
-    files = {EVMERIA_INI: "[Practice]\r\n", "C:\\Windows\\SQSHosts.ini": "practice_code=c33333\r\nClinicalSystemsID=20\r\n"}
+    files = {EVMERIA_INI: "[Practice]\r\n", "C:\\Windows\\SQSHosts.ini": "practice_code=c33333\r\nClinicalSystemsID=20\r\n",
+             "C:\\EvmeriaShared\\SelvoTo": None}
+    listed = '<file name="JobManager.settings" type="config" downloadto="C:\\EvmeriaShared\\SelvoTo" clinicalsystem="all" ' \
+             'downloadfrom="http://updates.example/EvmeriaIMWebsite/Installers/JobManagerIMUpdate/Files" />\n'
     versions = "LIVE-EvmeriaIMInstaller:2.4.1.0\r\nPILOT-JobManagerIMUpdate:1.0.0.0\r\n"
 
     def test_practice_code_from_sqshosts(self):
@@ -222,6 +231,11 @@ class FallbackRunTest(Run):
         self.downloaded("EmisWebJobs.sql")
         self.assertIn("Skipped VisionJobs.sql this system is EMIS Web but the file is for INPS Vision", self.log)
         self.assertIn("downloadFiles: SUCCESS: Downloaded 2 files", self.log)
+
+    def test_no_download_outside_the_edt_folder(self):
+        self.assertFalse(os.path.exists(os.path.join(self.run_dir, "C:\\EvmeriaShared\\SelvoTo", "JobManager.settings")))
+        self.assertIn("downloadFiles: ***FAILED*** ERROR: Not downloaded JobManager.settings as C:\\EvmeriaShared\\SelvoTo "
+                      "is outside C:\\Program Files (x86)\\Selvoto\\EDT", self.log)
 
     def test_pilot_version_passes(self):
         self.assertIn("checkVersion: SUCCESS (PILOT)\n", self.log)

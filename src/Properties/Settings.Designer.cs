@@ -31,5 +31,13 @@ namespace JobManagerIMUpdate.Properties {
                 return ((string)(this["JobManagerIMUpdate_IMKeyDeliveryN3_IMKeyDeliveryService"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public string PostgresPassword {
+            get {
+                return ((string)(this["PostgresPassword"]));
+            }
+        }
     }
 }
