@@ -79,11 +79,12 @@ class Run(unittest.TestCase):
         if cls.versions is not None:
             with open(os.path.join(cls.www, "EvmeriaIMWebsite", "Installers", "EvmeriaIMUpdateVersions.txt"), "w") as f:
                 f.write(cls.versions)
-        config = os.path.join(cls.www, "EvmeriaIMWebsite", "Installers", "JobManagerIMUpdate", "JobManagerConfig.xml")
-        with open(config) as f:
-            xml = f.read()
-        with open(config, "w") as f:
-            f.write(xml.replace("</downloadFiles>", cls.listed + "</downloadFiles>"))
+        if cls.listed:
+            config = os.path.join(cls.www, "EvmeriaIMWebsite", "Installers", "JobManagerIMUpdate", "JobManagerConfig.xml")
+            with open(config) as f:
+                xml = f.read()
+            with open(config, "w") as f:
+                f.write(xml.replace("</downloadFiles>", cls.listed + "</downloadFiles>"))
         for name, text in dict({EDT: None}, **cls.files).items():
             if text is None:
                 os.mkdir(os.path.join(cls.run_dir, name))
